@@ -317,6 +317,23 @@ namespace Pelrevan.USBDriver
 
     /////////////////////////////////////////////////////////////////////////////////
     //
+    // GetDeviceHandle.
+    //
+    /////////////////////////////////////////////////////////////////////////////////
+    public int GetDeviceHandle(string deviceKey)
+    {
+      // The table exists only after EventInit; an unknown key gives m_knIOError.
+      if (m_htDeviceTable == null || !m_htDeviceTable.ContainsKey(deviceKey))
+      {
+        return m_knIOError;
+      }
+
+      return (int)m_htDeviceTable[deviceKey];
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////////////
+    //
     // ParseDeviceKey.  Parse into Model Number + ' ' + Serial Number.
     //
     /////////////////////////////////////////////////////////////////////////////////
