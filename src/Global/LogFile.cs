@@ -63,7 +63,7 @@ namespace Pelrevan.Global
 			{
 			  // Swaps the root of the program-folder path for the documents folder. Example:
 			  // "C:\App\Log\" keeps "\App\Log\" and gains the documents path in front.
-			  int idx = sbLogFileFolder.ToString().IndexOf('\\', 4);
+			  int idx = sbLogFileFolder.ToString().IndexOf('\\', 2);
 
 			  sbLogFileFolder = sbLogFileFolder.Remove(0, idx);
 			  sbLogFileFolder = sbLogFileFolder.Insert(0, strDocFolder);
